@@ -17,7 +17,7 @@ namespace NORVATEC.Phone
             Console.WriteLine($"notification {App.notificationNumber}: {title}: {message}");
     }
 
-    public class Phone
+    public class AndroidPhone
     {
         public readonly App App;
         private readonly ContentPage page;
@@ -27,7 +27,7 @@ namespace NORVATEC.Phone
         private readonly List<string> history = new List<string>();
         private string url = "";
 
-        public Phone()
+        public AndroidPhone()
         {
             Device.PlatformServices = new AndroidPlatform();
             App = new App();
@@ -95,7 +95,7 @@ namespace NORVATEC.Phone
 
         public static void Main()
         {
-            var phone = new Phone();
+            var phone = new AndroidPhone();
             Console.WriteLine(phone.Screen());
             phone.App.SendStart();
             Console.WriteLine(phone.Run());

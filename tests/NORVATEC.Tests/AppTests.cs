@@ -1,0 +1,100 @@
+using System;
+using System.IO;
+using NORVATEC.Phone;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xunit;
+
+namespace NORVATEC.Tests
+{
+    // The app's state is static (Preferences, Application.Current): these tests run one at a time
+    public class AppTests
+    {
+        private const string Portal = "https://portal-host.example/membership/";
+        private const string WebView = "screen: web view " + Portal;
+        private readonly StringWriter printed = new StringWriter();
+
+        public AppTests()
+        {
+            Console.SetOut(printed);
+            Preferences.Set("prcnum", "0012345");
+            Preferences.Set("birthday", "1990-05-17");
+            Preferences.Set("code", "K7Q2X");
+            Preferences.Set("memkey", "KEY1");
+            Preferences.Set("memid", "1042");
+        }
+
+        [Fact]
+        public void Start_ShowsLogoAndSpinner_ThenThePortal()
+        {
+            var phone = new AndroidPhone();
+
+            Assert.Equal("screen: logo | spinner", phone.Screen());
+            Assert.StartsWith(WebView + "mobile-activation-page.php", phone.Run());
+        }
+
+        [Fact]
+        public void NoInternet_ShowsTheMessages_AndReloadsWhenBackOnline()
+        {
+            var phone = new AndroidPhone();
+            phone.Run();
+
+            Assert.Equal("screen: logo | Internet Connection is required to access the NORVATEC Membership Portal."
+                + " | Your device appears to have no internet connectivity. Please check your connection settings.",
+                phone.Type("offline"));
+            Assert.StartsWith(WebView + "mobile-activation-page.php", phone.Type("online"));
+        }
+
+        [Fact]
+        public void Activation_FillsTheBarePageFromStoredValues_AndStoresThoseOfAnActivationUrl()
+        {
+            var phone = new AndroidPhone();
+
+            Assert.Equal(WebView + "mobile-activation-page.php?prcnum=0012345&birthday=1990-05-17&code=K7Q2X", phone.Run());
+
+            phone.Type(Portal + "mobile-activation-page.php?prcnum=0099999&birthday=1985-01-02&code=ZZ9");
+            Assert.Equal("0099999", Preferences.Get("prcnum", ""));
+            Assert.Equal("1985-01-02", Preferences.Get("birthday", ""));
+            Assert.Equal("ZZ9", Preferences.Get("code", ""));
+        }
+
+        [Fact]
+        public void Login_FillsTheBarePageFromStoredValues_ProfileStoresThem_LogoutClearsThem()
+        {
+            var phone = new AndroidPhone();
+            phone.Run();
+
+            Assert.Equal(WebView + "index.php?a=KEY1&b=1042&c=app-login&prcnum=0012345", phone.Type(Portal + "index.php"));
+
+            phone.Type(Portal + "profile.php?a=KEY2&b=2048");
+            Assert.Equal("KEY2", Preferences.Get("memkey", ""));
+            Assert.Equal("2048", Preferences.Get("memid", ""));
+
+            Assert.Equal(WebView + "index.php?logout=1", phone.Type(Portal + "index.php?logout=1"));
+            Assert.Equal("", Preferences.Get("memkey", null));
+            Assert.Equal("", Preferences.Get("memid", null));
+        }
+
+        [Fact]
+        public void OutsideLink_IsCancelledAndOpenedOutsideTheApp()
+        {
+            var phone = new AndroidPhone();
+            string portal = phone.Run();
+
+            Assert.Equal(portal, phone.Type("tel:+15550100"));
+            Assert.Contains("opened outside the app: tel:+15550100", printed.ToString());
+        }
+
+        [Fact]
+        public void BackButton_GoesBackInTheWebView_ButNotOnTheActivationPage()
+        {
+            var phone = new AndroidPhone();
+            string activation = phone.Run();
+            phone.Type(Portal + "events.php");
+
+            Assert.Equal(activation, phone.Type("back"));
+            Assert.Equal(activation, phone.Type("back"));
+            Assert.Contains("back: the app would close", printed.ToString());
+        }
+    }
+}
