@@ -65,7 +65,7 @@ namespace NORVATEC
             {
                 // Client to call the server
                 HttpClient client = new HttpClient();
-                client.BaseAddress = new Uri("https://members-portal.example");
+                client.BaseAddress = new Uri(Environment.GetEnvironmentVariable("NORVATEC_SERVER") ?? "https://members-portal.example");
 
                 // Variables used to validate the member with the server
                 string prcnum = Preferences.Get("prcnum", "");
