@@ -1,6 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
 using NORVATEC.Phone;
+using Portal;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xunit;
@@ -95,6 +100,55 @@ namespace NORVATEC.Tests
             Assert.Equal(activation, phone.Type("back"));
             Assert.Equal(activation, phone.Type("back"));
             Assert.Contains("back: the app would close", printed.ToString());
+        }
+
+        // Points the app at a members server stand-in on a free loopback port
+        private static void StartPortal(string members)
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            string membersFile = Path.GetTempFileName();
+            File.WriteAllText(membersFile, members.Replace('\'', '"'));
+            MembersServer.Start(port, membersFile);
+            Environment.SetEnvironmentVariable("NORVATEC_SERVER", "http://127.0.0.1:" + port);
+        }
+
+        private class Recorder : List<(int, string, string)>, INotificationManager
+        {
+            public void ScheduleNotification(string title, string message) => Add((App.notificationNumber, title, message));
+        }
+
+        [Fact]
+        public async Task StartJob_SchedulesEachNotificationOfTheAnswer_AndNoneForAnAnswerThatIsNotJson()
+        {
+            new AndroidPhone();
+            var recorder = new Recorder();
+            App.notificationManager = recorder;
+            StartPortal("[{'prcnum': '0012345', 'memkey': 'KEY1', 'memid': '1042', 'notifications': "
+                + "[{'title': 'Dues', 'message': 'Pay by Friday'}, {'title': 'Seminar'}, {'message': 'Welcome'}]}]");
+            int count = App.notificationNumber;
+
+            Assert.True(await new App.PeriodicCalls(10).StartJob());
+            Preferences.Set("memkey", "OTHER");
+            Assert.True(await new App.PeriodicCalls(10).StartJob());
+
+            Assert.Equal(new[] { (count + 1, "Dues", "Pay by Friday"), (count + 2, "Seminar", ""), (count + 3, "", "Welcome") },
+                recorder);
+        }
+
+        [Fact]
+        public async Task Start_PollsTheServerEvery10Seconds_AndShowsTheMembersNotification()
+        {
+            var phone = new AndroidPhone();
+            StartPortal("[{'prcnum': '0012345', 'memkey': 'KEY1', 'memid': '1042', 'notifications': "
+                + "[{'title': 'Meeting', 'message': 'Friday at 6'}]}]");
+
+            phone.App.SendStart();
+            for (int second = 0; second < 15 && !printed.ToString().Contains(": Meeting: Friday at 6"); second++)
+                await Task.Delay(1000);
+            Assert.Contains(": Meeting: Friday at 6", printed.ToString());
         }
     }
 }
