@@ -139,7 +139,7 @@ namespace NORVATEC.Tests
         }
 
         [Fact]
-        public async Task Start_PollsTheServerEvery10Seconds_AndShowsTheMembersNotification()
+        public async Task Start_PollsTheServer_AndShowsTheMembersNotification()
         {
             var phone = new AndroidPhone();
             StartPortal("[{'prcnum': '0012345', 'memkey': 'KEY1', 'memid': '1042', 'notifications': "
