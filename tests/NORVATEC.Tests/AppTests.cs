@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using NORVATEC.Phone;
 using Portal;
 using Xamarin.Essentials;
-using Xamarin.Forms;
 using Xunit;
 
 namespace NORVATEC.Tests
