@@ -85,16 +85,17 @@ namespace NORVATEC
                 // Sends the credentials as an application/x-www-form-urlencoded body.
                 FormUrlEncodedContent content = new FormUrlEncodedContent(values);
 
-                // calls the server to get the notification or not
-                HttpResponseMessage response = await client.PostAsync("/membership/testapp.php", content);
-
-                // The return string from the server can be json or something else
-                string result = await response.Content.ReadAsStringAsync();
-                // Any exception from parsing, deserializing or scheduling ends this run without
-                // further notifications, but the job still returns true so the service keeps
+                // Any exception from calling the server, parsing, deserializing or scheduling ends this
+                // run without further notifications, but the job still returns true so the service keeps
                 // polling. Notifications already scheduled before a failure stay scheduled.
                 try
                 {
+                    // calls the server to get the notification or not
+                    HttpResponseMessage response = await client.PostAsync("/membership/testapp.php", content);
+
+                    // The return string from the server can be json or something else
+                    string result = await response.Content.ReadAsStringAsync();
+
                     // Checks if the string is valid json
                     System.Json.JsonValue.Parse(result);
 
@@ -128,6 +129,11 @@ namespace NORVATEC
                 catch (Exception)
                 {
                     // Some other exception happened. Ignore this notification
+                }
+                finally
+                {
+                    // Releases the client's connections before the next poll makes a new one
+                    client.Dispose();
                 }
 
                 // The service to get notifications should keep running

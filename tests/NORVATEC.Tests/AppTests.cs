@@ -120,7 +120,7 @@ namespace NORVATEC.Tests
         }
 
         [Fact]
-        public async Task StartJob_SchedulesEachNotificationOfTheAnswer_AndNoneForAnAnswerThatIsNotJson()
+        public async Task StartJob_SchedulesEachNotificationOfTheAnswer_AndNoneForAnAnswerThatIsNotJsonOrForNoAnswer()
         {
             new AndroidPhone();
             var recorder = new Recorder();
@@ -135,6 +135,8 @@ namespace NORVATEC.Tests
 
             Assert.Equal(new[] { (count + 1, "Dues", "Pay by Friday"), (count + 2, "Seminar", ""), (count + 3, "", "Welcome") },
                 recorder);
+            Environment.SetEnvironmentVariable("NORVATEC_SERVER", "http://127.0.0.1:1");
+            Assert.True(await new App.PeriodicCalls(10).StartJob());
         }
 
         [Fact]
