@@ -84,6 +84,7 @@ namespace NORVATEC
             }
             else
             {
+                isConnected = false;
                 SetConnection(CONNECTION.NOT_CONNECTED);
             }
         }
