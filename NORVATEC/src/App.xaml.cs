@@ -137,7 +137,7 @@ namespace NORVATEC
                 }
 
                 // The service to get notifications should keep running
-                return await Task.FromResult(true);
+                return true;
             }
         }
         /// <summary>
